@@ -14,6 +14,10 @@ using Devices;
 
 namespace DaldeNor
 {
+    public interface IIxdefenDeviceCollection : IReadOnlyCollection<IIxdefenDevice>, INotifyCollectionChanged, INotifyPropertyChanged
+    {
+    }
+
     public class IxdefenDeviceCollection : IIxdefenDeviceCollection
     {
         readonly object _syncRoot = new object();
