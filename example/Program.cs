@@ -1,8 +1,12 @@
 /*
  * The example: loads a machine file into the device-tree stand-in, starts the service on it and
- * lists the units it recognises, each with its ports.
+ * lists the units it recognises, each with its ports. Then it prints the units that come and go
+ * and the ports that change while it takes commands from standard input, one a line: remove ID
+ * and add ID take a device with its subtree away and put it back, and list lists again.
  */
 using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Xml.Linq;
 
 using Devices;
@@ -12,24 +16,92 @@ namespace DaldeNor.Example
 {
     static class Program
     {
+        /// <summary>
+        /// Each unit as it was last shown; a removed unit has no root left to show.
+        /// </summary>
+        static readonly Dictionary<IIxdefenDevice, string> _shownUnits = new Dictionary<IIxdefenDevice, string>();
+
         static void Main(string[] args)
         {
             var tree = DeviceTree.Load(XElement.Load(args[0]));
-            IDaldeNorervice service = new DaldeNorervice(tree);
-            service.StartWatchingForChanges();
 
-            List(service);
+            using (IDaldeNorervice service = new DaldeNorervice(tree))
+            {
+                service.StartWatchingForChanges();
+
+                List(service);
+
+                foreach (var unit in service.Devices)
+                    WatchPorts(unit);
+                service.Devices.CollectionChanged += OnCollectionChanged;
+
+                string line;
+                while ((line = Console.ReadLine()) != null)
+                    Run(tree, service, line);
+            }
+        }
+
+        static void Run(DeviceTree tree, IDaldeNorervice service, string line)
+        {
+            var words = line.Trim().Split(' ', 2);
+            var argument = words.Length > 1 ? words[1].Trim() : "";
+
+            switch (words[0])
+            {
+                case "list":
+                    List(service);
+                    break;
+                case "remove" when tree.Find(argument) != null:
+                    tree.Remove(argument);
+                    break;
+                case "add" when tree.Find(argument) != null:
+                    tree.Add(argument);
+                    break;
+                case "remove":
+                case "add":
+                    Console.WriteLine($"unknown device: {argument}");
+                    break;
+                default:
+                    Console.WriteLine($"unknown command: {line}");
+                    break;
+            }
         }
 
         static void List(IDaldeNorervice service)
         {
             foreach (var unit in service.Devices)
             {
-                Console.WriteLine($"{unit.Name}: {unit}");
+                ShowUnit("", unit);
 
                 foreach (var port in ((IIxdefenPortDevice)unit).Ports)
                     PrintPort(port);
             }
+        }
+
+        static void OnCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action == NotifyCollectionChangedAction.Add)
+            {
+                var unit = (IIxdefenDevice)e.NewItems[0];
+                ShowUnit("added: ", unit);
+                WatchPorts(unit);
+            }
+            else
+            {
+                Console.WriteLine($"removed: {_shownUnits[(IIxdefenDevice)e.OldItems[0]]}");
+            }
+        }
+
+        static void WatchPorts(IIxdefenDevice unit)
+        {
+            foreach (var port in ((IIxdefenPortDevice)unit).Ports)
+                port.PropertyChanged += (sender, e) => PrintPort((IPort)sender);
+        }
+
+        static void ShowUnit(string prefix, IIxdefenDevice unit)
+        {
+            _shownUnits[unit] = $"{unit.Name}: {unit}";
+            Console.WriteLine(prefix + _shownUnits[unit]);
         }
 
         static void PrintPort(IPort port)

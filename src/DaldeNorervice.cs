@@ -54,6 +54,11 @@ namespace DaldeNor
 
         protected virtual void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                _deviceSource.DeviceStarted -= OnDeviceStarted;
+                _deviceSource.DeviceRemoved -= OnDeviceRemoved;
+            }
         }
 
         public void StartWatchingForChanges()
