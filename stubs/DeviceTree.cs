@@ -1,12 +1,15 @@
 /*
  * Stand-in for the Windows device tree: loads a machine file into devices, lists the present
  * devices by setup class, and raises the device source's events when a caller removes a device or
- * adds it back. A device's properties are its attributes in the machine file.
+ * adds it back. A device's properties are its attributes in the machine file. Loading registers
+ * a stand-in USB hub under each HubInterface path.
  */
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
+
+using NativeIO;
 
 namespace Devices
 {
@@ -75,6 +78,9 @@ namespace Devices
             var device = new Device((string)element.Attribute("Id"), ClassOf((string)element.Attribute("Class")), parent,
                                     ReadProperties(element), (string)element.Attribute("HubInterface"));
             _devices.Add(device.Id, device);
+
+            if (element.Attribute("HubInterface") is XAttribute hubInterface)
+                NativeFile.Register(hubInterface.Value, new UsbHub(element).DeviceIoControl);
 
             foreach (var childElement in element.Elements("Device"))
                 device.ChildDevices.Add(LoadDevice(childElement, device));

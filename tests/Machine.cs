@@ -19,6 +19,7 @@ namespace DaldeNor.Tests
         public const string StorageController = @"PCI\VEN_FFF1&DEV_7D02\5&3&0";
         public const string Disk = @"SCSI\DISK&VEN_FFF1&PROD_DISK\6&4&0";
         public const string Hub = @"USB\VID_FFF1&PID_0411\5&6&1";
+        public const string CompanionHub = @"USB\VID_FFF1&PID_0411\5&6&2";
         public const string HubDevice = @"USB\VID_FFF2&PID_0001\0001";
         public const string CompositeDevice = @"USB\VID_FFF3&PID_0001\0002";
 

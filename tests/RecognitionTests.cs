@@ -20,9 +20,9 @@ namespace DaldeNor.Tests
             var units = service.Devices.Cast<IIxdefenPortDevice>().ToDictionary(unit => unit.Name);
 
             Assert.Equal(new[] { Machine.DockName, Machine.HubName }, units.Keys.OrderBy(name => name));
-            Assert.Equal(Machine.Dock, units[Machine.DockName].RootDevices.Single().ToString());
+            Assert.Equal(Machine.Dock, units[Machine.DockName].ToString());
             Assert.Equal(new[] { $"Bay 1: {Machine.Disk}", "Bay 2" }, units[Machine.DockName].Ports.Select(port => port.ToString()));
-            Assert.Equal(Machine.Hub, units[Machine.HubName].RootDevices.Single().ToString());
+            Assert.Equal($"{Machine.Hub}, ...", units[Machine.HubName].ToString());
             Assert.Equal(new[] { $"Port 1: {Machine.HubDevice}", "Port 2" }, units[Machine.HubName].Ports.Select(port => port.ToString()));
         }
 
