@@ -2,7 +2,9 @@
  * The example: loads a machine file into the device-tree stand-in, starts the service on it and
  * lists the units it recognises, each with its ports. Then it prints the units that come and go
  * and the ports that change while it takes commands from standard input, one a line: remove ID
- * and add ID take a device with its subtree away and put it back, and list lists again.
+ * and add ID take a device with its subtree away and put it back, list lists again, raid N and
+ * disk N print the extents of RAID set N or of the set on disk N, and vdisk N the set number of
+ * virtual disk N.
  */
 using System;
 using System.Collections.Generic;
@@ -57,6 +59,15 @@ namespace DaldeNor.Example
                 case "add" when tree.Find(argument) != null:
                     tree.Add(argument);
                     break;
+                case "raid" when int.TryParse(argument, out var raidSetNumber):
+                    PrintExtents(BeltaNiaDriver.GetMemberExtentsFromRaidNumber(raidSetNumber));
+                    break;
+                case "disk" when int.TryParse(argument, out var diskNumber):
+                    PrintExtents(BeltaNiaDriver.GetMemberExtentsFromDiskNumber(diskNumber));
+                    break;
+                case "vdisk" when int.TryParse(argument, out var virtualDiskNumber):
+                    Console.WriteLine(BeltaNiaDriver.TryGetRaidSetNumberFromVirtualDiskNumber(virtualDiskNumber)?.ToString() ?? "none");
+                    break;
                 case "remove":
                 case "add":
                     Console.WriteLine($"unknown device: {argument}");
@@ -102,6 +113,12 @@ namespace DaldeNor.Example
         {
             _shownUnits[unit] = $"{unit.Name}: {unit}";
             Console.WriteLine(prefix + _shownUnits[unit]);
+        }
+
+        static void PrintExtents(IEnumerable<Native.DISK_EXTENT> extents)
+        {
+            foreach (var extent in extents)
+                Console.WriteLine($"disk {extent.DiskNumber} offset {extent.StartingOffset} length {extent.ExtentLength}");
         }
 
         static void PrintPort(IPort port)

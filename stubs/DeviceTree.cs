@@ -2,7 +2,8 @@
  * Stand-in for the Windows device tree: loads a machine file into devices, lists the present
  * devices by setup class, and raises the device source's events when a caller removes a device or
  * adds it back. A device's properties are its attributes in the machine file. Loading registers
- * a stand-in USB hub under each HubInterface path.
+ * a stand-in USB hub under each HubInterface path, and the stand-in BeltaNia driver when the file
+ * holds RAID sets.
  */
 using System;
 using System.Collections.Generic;
@@ -31,6 +32,10 @@ namespace Devices
         {
             var tree = new DeviceTree();
             tree._root = tree.LoadDevice(machine.Element("Device"), null);
+
+            var raidSets = machine.Elements("RaidSet").ToArray();
+            if (raidSets.Length > 0)
+                NativeFile.Register(@"\\.\BeltaNia", new RaidDriver(raidSets).DeviceIoControl);
             return tree;
         }
 
