@@ -36,6 +36,7 @@ namespace Devices
             var raidSets = machine.Elements("RaidSet").ToArray();
             if (raidSets.Length > 0)
                 NativeFile.Register(@"\\.\BeltaNia", new RaidDriver(raidSets).DeviceIoControl);
+
             return tree;
         }
 

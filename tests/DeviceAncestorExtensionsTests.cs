@@ -18,9 +18,9 @@ namespace DaldeNor.Tests
             var disk = tree.Find(Machine.Disk);
             var dock = tree.Find(Machine.Dock);
 
-            bool isSystem(IDevice device) => device.Class?.ClassGuid == DeviceClasses.GUID_DEVCLASS_SYSTEM;
-            Assert.Same(dock, disk.TryFindFirstAncestorDevice(isSystem));
-            Assert.Same(tree.Find(Machine.RootComplex), disk.TryFindLastAncestorDevice(isSystem));
+            bool IsSystem(IDevice device) => device.Class?.ClassGuid == DeviceClasses.GUID_DEVCLASS_SYSTEM;
+            Assert.Same(dock, disk.TryFindFirstAncestorDevice(IsSystem));
+            Assert.Same(tree.Find(Machine.RootComplex), disk.TryFindLastAncestorDevice(IsSystem));
             Assert.Null(disk.TryFindLastAncestorDevice(device => device == disk));
 
             Assert.True(dock.IsAncestorOf(disk));
