@@ -81,12 +81,13 @@ namespace Devices
 
         Device LoadDevice(XElement element, Device parent)
         {
+            var hubInterface = (string)element.Attribute("HubInterface");
             var device = new Device((string)element.Attribute("Id"), ClassOf((string)element.Attribute("Class")), parent,
-                                    ReadProperties(element), (string)element.Attribute("HubInterface"));
+                                    ReadProperties(element), hubInterface);
             _devices.Add(device.Id, device);
 
-            if (element.Attribute("HubInterface") is XAttribute hubInterface)
-                NativeFile.Register(hubInterface.Value, new UsbHub(element).DeviceIoControl);
+            if (hubInterface != null)
+                NativeFile.Register(hubInterface, new UsbHub(element).DeviceIoControl);
 
             foreach (var childElement in element.Elements("Device"))
                 device.ChildDevices.Add(LoadDevice(childElement, device));
