@@ -222,10 +222,10 @@ namespace DaldeNor
         {
             get
             {
-                // This check locks the instance, not _syncRoot, and the scan then takes _syncRoot
-                // itself. The flag is set before scanning, so only the first read with a clear
-                // flag scans.
-                lock (this)
+                // This check takes _syncRoot, the lock that the scan and the event handlers take, so
+                // a removal during the first read cannot deadlock. The flag is set before scanning,
+                // so only the first read with a clear flag scans.
+                lock (_syncRoot)
                 {
                     if (!_didPopulateExistingDevices)
                     {

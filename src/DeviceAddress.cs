@@ -71,16 +71,13 @@ namespace DaldeNor
 			return 0;
 		}
 
+		/// <summary>
+		/// A -1 part equals any value, so no part can go into the hash: every address hashes
+		/// alike, as Equals needs.
+		/// </summary>
 		public override int GetHashCode()
 		{
-			var computed = 0;
-
-			foreach (var addressPart in AddressParts)
-			{
-				computed = computed ^ addressPart;
-			}
-
-			return computed;
+			return 0;
 		}
 
 		public override bool Equals(object obj)

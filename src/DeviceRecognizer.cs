@@ -189,8 +189,8 @@ namespace DaldeNor
                         break;
                     case "HardwareID":
                         // The value is a regular expression that must match at least one of the
-                        // device's hardware IDs.
-                        if (!DoesMatchAny(attribute.Value, (string[])device.Properties[PropertyKeys.DEVPKEY_Device_HardwareIds]))
+                        // device's hardware IDs; a device without any matches none.
+                        if (!DoesMatchAny(attribute.Value, (string[])device.Properties[PropertyKeys.DEVPKEY_Device_HardwareIds] ?? new string[0]))
                             return false;
                         break;
                     case "ACPIPath":

@@ -115,7 +115,7 @@ namespace Devices
 
         static DeviceProperties ReadProperties(XElement element)
         {
-            var values = new Dictionary<string, object> { [PropertyKeys.DEVPKEY_Device_HardwareIds] = new string[0] };
+            var values = new Dictionary<string, object>();
 
             foreach (var attribute in element.Attributes())
             {

@@ -1,9 +1,12 @@
 /*
- * The service following the device tree: units and ports as devices leave and come back, and a
- * disposed service that no longer follows it.
+ * The service following the device tree: units and ports as devices leave and come back, a
+ * removal while the first read waits for the scan, and a disposed service that no longer follows
+ * it.
  */
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 
 using Devices;
 
@@ -52,6 +55,57 @@ namespace DaldeNor.Tests
             _tree.Add(Machine.Disk);
 
             Assert.Equal(new[] { "CurrentDevice ", $"CurrentDevice {Machine.Disk}" }, changes);
+        }
+
+        /// <summary>
+        /// A device source whose listing of classes waits until the test releases it, so that the
+        /// scan holds the service meanwhile.
+        /// </summary>
+        class HeldSource : IDeviceSource
+        {
+            public readonly DeviceTree Tree = DeviceTree.Load(Machine.Load());
+
+            public readonly ManualResetEventSlim Listing = new ManualResetEventSlim();
+
+            public readonly ManualResetEventSlim Release = new ManualResetEventSlim();
+
+            public event EventHandler<DeviceEventArgs> DeviceStarted { add => Tree.DeviceStarted += value; remove => Tree.DeviceStarted -= value; }
+
+            public event EventHandler<DeviceEventArgs> DeviceRemoved { add => Tree.DeviceRemoved += value; remove => Tree.DeviceRemoved -= value; }
+
+            public IEnumerable<DeviceClass> Classes
+            {
+                get
+                {
+                    Listing.Set();
+                    Release.Wait();
+                    return Tree.Classes;
+                }
+            }
+        }
+
+        static Thread StartUntilBlocked(Action action)
+        {
+            var thread = new Thread(() => action()) { IsBackground = true };
+            thread.Start();
+            while ((thread.ThreadState & ThreadState.WaitSleepJoin) == 0)
+                Thread.Sleep(1);
+            return thread;
+        }
+
+        [Fact]
+        public void RemovalWhileTheFirstReadWaitsForTheScanDoesNotHang()
+        {
+            var source = new HeldSource();
+            IDaldeNorervice service = new DaldeNorervice(source);
+            service.StartWatchingForChanges();
+            source.Listing.Wait();
+
+            var removing = StartUntilBlocked(() => source.Tree.Remove(Machine.Disk));
+            var reading = StartUntilBlocked(() => _ = service.Devices);
+            source.Release.Set();
+
+            Assert.True(removing.Join(5000) && reading.Join(5000));
         }
 
         [Fact]
