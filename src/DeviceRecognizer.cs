@@ -190,7 +190,7 @@ namespace DaldeNor
                     case "HardwareID":
                         // The value is a regular expression that must match at least one of the
                         // device's hardware IDs; a device without any matches none.
-                        if (!DoesMatchAny(attribute.Value, (string[])device.Properties[PropertyKeys.DEVPKEY_Device_HardwareIds] ?? new string[0]))
+                        if (!DoesMatchAny(attribute.Value, device.HardwareIDs()))
                             return false;
                         break;
                     case "ACPIPath":
