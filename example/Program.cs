@@ -27,7 +27,7 @@ namespace DaldeNor.Example
         {
             var tree = DeviceTree.Load(XElement.Load(args[0]));
 
-            using (IDaldeNorervice service = new DaldeNorervice(tree))
+            using (IDaldeNorService service = new DaldeNorService(tree))
             {
                 service.StartWatchingForChanges();
 
@@ -43,7 +43,7 @@ namespace DaldeNor.Example
             }
         }
 
-        static void Run(DeviceTree tree, IDaldeNorervice service, string line)
+        static void Run(DeviceTree tree, IDaldeNorService service, string line)
         {
             var words = line.Trim().Split(' ', 2);
             var argument = words.Length > 1 ? words[1].Trim() : "";
@@ -78,7 +78,7 @@ namespace DaldeNor.Example
             }
         }
 
-        static void List(IDaldeNorervice service)
+        static void List(IDaldeNorService service)
         {
             foreach (var unit in service.Devices)
             {

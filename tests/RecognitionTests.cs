@@ -15,7 +15,7 @@ namespace DaldeNor.Tests
         [Fact]
         public void ListsEachUnitWithItsPortsFilledAndEmpty()
         {
-            IDaldeNorervice service = new DaldeNorervice(DeviceTree.Load(Machine.Load()));
+            IDaldeNorService service = new DaldeNorService(DeviceTree.Load(Machine.Load()));
 
             var units = service.Devices.Cast<IIxdefenPortDevice>().ToDictionary(unit => unit.Name);
 
@@ -32,7 +32,7 @@ namespace DaldeNor.Tests
             var tree = DeviceTree.Load(Machine.Load());
             // Without its storage controller the dock matches no rule.
             tree.Remove(Machine.StorageController);
-            IDaldeNorervice service = new DaldeNorervice(tree);
+            IDaldeNorService service = new DaldeNorService(tree);
             service.StartWatchingForChanges();
             Assert.DoesNotContain(service.Devices, unit => unit.Name == Machine.DockName);
 

@@ -17,7 +17,7 @@ namespace DaldeNor.Tests
         public void CompanionHubJoinsAndUnitStaysUntilBothHubsLeave()
         {
             var tree = DeviceTree.Load(Machine.Load());
-            IDaldeNorervice service = new DaldeNorervice(tree);
+            IDaldeNorService service = new DaldeNorService(tree);
             service.StartWatchingForChanges();
 
             var hub = Assert.Single(service.Devices, unit => unit.Name == Machine.HubName);
@@ -53,7 +53,7 @@ namespace DaldeNor.Tests
             companionHub.SetAttributeValue("PhysicalLocation", "0A1B2C");
             companionHub.SetAttributeValue("CompatibleIds", compatibleIds);
 
-            IDaldeNorervice service = new DaldeNorervice(DeviceTree.Load(machine));
+            IDaldeNorService service = new DaldeNorService(DeviceTree.Load(machine));
 
             return service.Devices.Where(unit => unit.Name == Machine.HubName).Select(unit => unit.RootDevices.Count()).ToArray();
         }

@@ -18,11 +18,11 @@ namespace DaldeNor.Tests
     {
         readonly DeviceTree _tree = DeviceTree.Load(Machine.Load());
 
-        readonly IDaldeNorervice _service;
+        readonly IDaldeNorService _service;
 
         public WatchTests()
         {
-            _service = new DaldeNorervice(_tree);
+            _service = new DaldeNorService(_tree);
             _service.StartWatchingForChanges();
         }
 
@@ -97,7 +97,7 @@ namespace DaldeNor.Tests
         public void RemovalWhileTheFirstReadWaitsForTheScanDoesNotHang()
         {
             var source = new HeldSource();
-            IDaldeNorervice service = new DaldeNorervice(source);
+            IDaldeNorService service = new DaldeNorService(source);
             service.StartWatchingForChanges();
             source.Listing.Wait();
 

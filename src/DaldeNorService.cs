@@ -16,14 +16,14 @@ using static Devices.DeviceClasses;
 
 namespace DaldeNor
 {
-    public interface IDaldeNorervice : IDisposable
+    public interface IDaldeNorService : IDisposable
     {
         IIxdefenDeviceCollection Devices { get; }
 
         void StartWatchingForChanges();
     }
 
-    public class DaldeNorervice : IDaldeNorervice
+    public class DaldeNorService : IDaldeNorService
     {
         readonly IDeviceSource _deviceSource;
 
@@ -36,12 +36,12 @@ namespace DaldeNor
 
         readonly object _syncRoot = new object();
 
-        public DaldeNorervice(IDeviceSource deviceSource)
+        public DaldeNorService(IDeviceSource deviceSource)
         {
             _deviceSource = deviceSource;
         }
 
-        ~DaldeNorervice()
+        ~DaldeNorService()
         {
             Dispose(false);
         }
@@ -238,6 +238,6 @@ namespace DaldeNor
             }
         }
 
-        IIxdefenDeviceCollection IDaldeNorervice.Devices => Devices;
+        IIxdefenDeviceCollection IDaldeNorService.Devices => Devices;
     }
 }
