@@ -22,7 +22,7 @@ namespace DaldeNor
     {
         readonly object _syncRoot = new object();
 
-        readonly HashSet<IIxdefenDevice> _daldeNor = new HashSet<IIxdefenDevice>();
+        readonly HashSet<IIxdefenDevice> _ixdefenDevices = new HashSet<IIxdefenDevice>();
 
         internal IxdefenDeviceCollection()
         {
@@ -32,14 +32,14 @@ namespace DaldeNor
 
         #region IReadOnlyCollection<IIxdefenDevice>
 
-        public int Count { get { lock (_syncRoot) return _daldeNor.Count; } }
+        public int Count { get { lock (_syncRoot) return _ixdefenDevices.Count; } }
 
         public IEnumerator<IIxdefenDevice> GetEnumerator()
         {
             // Copies under the lock so callers can iterate while other threads add or remove
             // entries.
             lock (_syncRoot)
-                return new List<IIxdefenDevice>(_daldeNor).GetEnumerator();
+                return new List<IIxdefenDevice>(_ixdefenDevices).GetEnumerator();
             }
 
         #endregion
@@ -62,7 +62,7 @@ namespace DaldeNor
             {
                 // HashSet rejects an equal unit, so a duplicate add returns false and raises
                 // nothing.
-                if (!_daldeNor.Add(ixdefenDevice))
+                if (!_ixdefenDevices.Add(ixdefenDevice))
                     return false;
             }
 
@@ -77,7 +77,7 @@ namespace DaldeNor
 
             lock (_syncRoot)
             {
-                var existingIxdefenDevice = _daldeNor.OfType<IxdefenDevice>().FirstOrDefault(od => od.RootDevices.Contains(device));
+                var existingIxdefenDevice = _ixdefenDevices.OfType<IxdefenDevice>().FirstOrDefault(od => od.RootDevices.Contains(device));
                 // Only the first unit owning the device as a root is updated, and it leaves the
                 // set only once its last root is gone. Example: a unit with two roots loses one,
                 // stays listed, and the call returns false, so the caller then also tries port
@@ -88,7 +88,7 @@ namespace DaldeNor
 
                     if (existingIxdefenDevice.RootDevices.Count() == 0)
                     {
-                        _daldeNor.Remove(existingIxdefenDevice);
+                        _ixdefenDevices.Remove(existingIxdefenDevice);
                         ownedDeviceToRemove = existingIxdefenDevice;
                     }
                 }
