@@ -204,7 +204,7 @@ namespace DaldeNor
                             return false;
                         break;
                     case "Target":
-                        if (!DoesMatchTaget(device, TargetAddress.ParseXmlValue(attribute.Value)))
+                        if (!DoesMatchTarget(device, TargetAddress.ParseXmlValue(attribute.Value)))
                             return false;
                         break;
                     default:
@@ -219,7 +219,7 @@ namespace DaldeNor
         /// A device without location information never matches; otherwise TargetAddress parses the
         /// text and compares it with the attribute's parsed value.
         /// </summary>
-        private static bool DoesMatchTaget(IDevice device, TargetAddress requiredValue)
+        private static bool DoesMatchTarget(IDevice device, TargetAddress requiredValue)
         {
             var locationInfo = (string)device.Properties[PropertyKeys.DEVPKEY_Device_LocationInfo];
             if (locationInfo == null)
@@ -233,9 +233,9 @@ namespace DaldeNor
         /// Maps a rule's class name to setup class GUIDs. StorageController accepts either a SCSI
         /// adapter or a hard disk controller class, and any other name throws.
         /// </summary>
-        private static bool DoesMatchClass(IDevice device, string classCase)
+        private static bool DoesMatchClass(IDevice device, string className)
         {
-            switch (classCase)
+            switch (className)
             {
                 case "System":
                     return device.Class.ClassGuid == DeviceClasses.GUID_DEVCLASS_SYSTEM;
