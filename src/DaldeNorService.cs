@@ -128,8 +128,8 @@ namespace DaldeNor
 
                 // Return values are ignored because new units are already added inside
                 // HandleNewDevice.
-                foreach (var udev in unhandledDevices)
-                    HandleNewDevice(udev);
+                foreach (var unhandledDevice in unhandledDevices)
+                    HandleNewDevice(unhandledDevice);
 
                 _didPopulateExistingDevices = true;
             }
