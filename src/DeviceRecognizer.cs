@@ -224,8 +224,7 @@ namespace DaldeNor
             var locationInfo = (string)device.Properties[PropertyKeys.DEVPKEY_Device_LocationInfo];
             if (locationInfo == null)
                 return false;
-            var value = TargetAddress.ParsePropertyValue(locationInfo);
-            return value.Equals(requiredValue);
+            return TargetAddress.ParsePropertyValue(locationInfo).Equals(requiredValue);
         }
 
 
